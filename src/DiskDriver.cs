@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Collections.Generic;
@@ -8,12 +9,17 @@ namespace GoGearManager
     /// Wraps one drive to fill a TreeView lazily with its folders and a ListView with the MP3 files
     /// of a chosen folder.
     /// </summary>
-    class DiskDriver
+    class DiskDriver : IDisposable
     {
         private DriveInfo m_drive;
         public DiskDriver(DriveInfo drive)
         {
             m_drive = drive;
+        }
+
+        // Rien à libérer : MainForm le libère comme le pilote du lecteur
+        void IDisposable.Dispose()
+        {
         }
 
 

@@ -497,6 +497,67 @@ namespace GoGearManager
 			}
 		}
 
+		private void tvKeyTree_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
+		{
+			if (m_bDragDropRunning)
+			{
+				// Don't allow a selection change during Drag/Drop operation
+				m_currentKeyDropNode = e.Node;
+			}
+			else
+			{
+				m_keyDriver.LoadListview(lvKeyList, (int)e.Node.Tag);
+				lvKeyList.Tag = e.Node;
+			}
+		}
+
+		private void lvKeyList_KeyDown(object sender, KeyEventArgs e)
+		{
+			if (e.KeyCode != Keys.Delete)
+			{
+				return;
+			}
+			// Copied first: each removed song leaves the selection
+			ListViewItem[] items = new ListViewItem[lvKeyList.SelectedItems.Count];
+			lvKeyList.SelectedItems.CopyTo(items, 0);
+			foreach (ListViewItem item in items)
+			{
+				ApplyKeyReport(m_keyDriver.Remove(item.Tag as KeySong, (int)(lvKeyList.Tag as TreeNode).Tag), 0);
+			}
+		}
+
+		/// <summary>
+		/// Applies a player driver's report to the player list: a Remove takes the song's row out,
+		/// an Add into the folder the list shows puts the song in. A failed report changes no list,
+		/// the driver has already told the user.
+		/// </summary>
+		private void ApplyKeyReport(SA260Driver.ActionReport report, int to)
+		{
+			if (report.result != SA260Driver.DiskResult.Ok)
+			{
+				return;
+			}
+			TreeNode shown = lvKeyList.Tag as TreeNode;
+			foreach (SA260Driver.Action act in report.actions)
+			{
+				if (act.actionType == SA260Driver.ActionType.Remove)
+				{
+					foreach (ListViewItem item in lvKeyList.Items)
+					{
+						if ((item.Tag as KeySong).SongId == act.songId)
+						{
+							lvKeyList.Items.Remove(item);
+							break;
+						}
+					}
+				}
+				else if (shown != null && (int)shown.Tag == to)
+				{
+					m_keyDriver.AddSongToListView(lvKeyList, act.songId);
+				}
+			}
+		}
+
 		#region Key to Disk Copy
 
 		private void lvKeyList_ItemDrag(object sender, ItemDragEventArgs e)
@@ -609,6 +670,61 @@ namespace GoGearManager
 		{
 			tvKeyTree.SelectedNode = lvKeyList.Tag as TreeNode;
 		}
+
+		private void tvKeyTree_DragDrop(object sender, DragEventArgs e)
+		{
+			DropOnKeyFolder(e, m_currentKeyDropNode);
+		}
+
+		private void lvKeyList_DragEnter(object sender, DragEventArgs e)
+		{
+			if (m_currentKeyDropNode == null)
+			{
+				return;
+			}
+			// Copy
+			if (e.Data.GetDataPresent(typeof(Song)))
+			{
+				e.Effect = DragDropEffects.Copy;
+			}
+		}
+
+		private void lvKeyList_DragDrop(object sender, DragEventArgs e)
+		{
+			DropOnKeyFolder(e, lvKeyList.Tag as TreeNode);
+		}
+
+		/// <summary>
+		/// A Song from the computer is copied into player folder "target"; a KeySong from the
+		/// folder the player list shows is moved there, or copied with the Copy effect (Ctrl).
+		/// </summary>
+		private void DropOnKeyFolder(DragEventArgs e, TreeNode target)
+		{
+			SA260Driver.ActionReport report = null;
+			int to = (int)target.Tag;
+			if (e.Data.GetDataPresent(typeof(Song)))
+			{
+				Song song = e.Data.GetData(typeof(Song)) as Song;
+				report = m_keyDriver.CopyFromDisk(song, new FileInfo(song.FilePath).Directory, to);
+			}
+			else if (e.Data.GetDataPresent(typeof(KeySong)))
+			{
+				KeySong song = e.Data.GetData(typeof(KeySong)) as KeySong;
+				int from = (int)(lvKeyList.Tag as TreeNode).Tag;
+				if (e.Effect == DragDropEffects.Move)
+				{
+					report = m_keyDriver.Move(song, from, to);
+				}
+				else
+				{
+					report = m_keyDriver.CopyFromDisk(song, m_keyDriver.GetFolder(from), to);
+				}
+			}
+			if (report != null)
+			{
+				ApplyKeyReport(report, to);
+			}
+		}
 		#endregion
 
 		#region Disk to Key Copy
@@ -702,6 +818,32 @@ namespace GoGearManager
 		private void tvDiskTree_DragLeave(object sender, System.EventArgs e)
 		{
 			tvDiskTree.SelectedNode = lvDiskList.Tag as TreeNode;
+		}
+
+		private void tvDiskTree_DragDrop(object sender, DragEventArgs e)
+		{
+			DropOnDiskFolder(e, m_currentDiskDropNode);
+		}
+
+		private void lvDiskList_DragDrop(object sender, DragEventArgs e)
+		{
+			DropOnDiskFolder(e, lvDiskList.Tag as TreeNode);
+		}
+
+		/// <summary>
+		/// Copies a KeySong from the folder the player list shows into computer folder "target";
+		/// the computer list is reloaded when it shows that folder.
+		/// </summary>
+		private void DropOnDiskFolder(DragEventArgs e, TreeNode target)
+		{
+			KeySong song = e.Data.GetData(typeof(KeySong)) as KeySong;
+			DirectoryInfo to = target.Tag as DirectoryInfo;
+			SA260Driver.ActionReport report = m_keyDriver.CopyToDisk(song, (int)(lvKeyList.Tag as TreeNode).Tag, to);
+			TreeNode shown = lvDiskList.Tag as TreeNode;
+			if (report.result == SA260Driver.DiskResult.Ok && shown != null && (shown.Tag as DirectoryInfo).FullName == to.FullName)
+			{
+				m_diskDriver.LoadListview(lvDiskList, to);
+			}
 		}
 
 		#endregion
