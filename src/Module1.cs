@@ -60,7 +60,6 @@ namespace GoGearManager
         {
             List<int> ids = new List<int>();
             List<string> names = new List<string>();
-            cmd.Parameters.Clear();
             cmd.CommandText = string.Format("select iDirId, cDirName from DirTable where iParentDirId={0}", parentDirId);
             OdbcDataReader r = cmd.ExecuteReader();
             while (r.Read())
