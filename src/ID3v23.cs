@@ -75,7 +75,7 @@ namespace GoGearManager
 			}
 			string[] parts = enc.GetString(data, start, data.Length - start).Split('\0');
 			for (int i = 0; i < parts.Length; i++)
-				parts[i] = parts[i].TrimStart('\uFEFF', '\uFFFE');
+				parts[i] = parts[i].TrimStart('\uFEFF');
 			return parts;
 		}
 

@@ -25,11 +25,8 @@ namespace GoGearManager
             {
                 return MP3AnalysisResult.Unknown;
             }
+            // A header cut short reads as bit-rate index 15, which the table refuses
             int third = stream.ReadByte();
-            if (third == -1)
-            {
-                return MP3AnalysisResult.Unknown;
-            }
             stream.ReadByte();
 
             int versionBits = (current >> 3) & 0x03;
