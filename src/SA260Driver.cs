@@ -240,14 +240,18 @@ namespace GoGearManager
             report.actions.Add(act2);
 
             // The source file is deleted last. If that fails, the row now points at "to", so a row
-            // is added back for "from" and a third Add action carries its id. The report then
-            // keeps the failure result even though actions were recorded.
+            // is added back for "from" and, when that add succeeds, a third Add action carries its
+            // id. The report then keeps the failure result even though actions were recorded.
             dr = DiskRemove(song, fromFolder);
             if (dr != DiskResult.Ok)
             {
                 report.result = dr;
                 int nid = 0;
                 dr = DBAdd(song, from, ref nid);
+                if (dr != DiskResult.Ok)
+                {
+                    return report;
+                }
                 Action act3;
                 act3 = new Action();
                 act3.actionType = ActionType.Add;
@@ -380,6 +384,7 @@ namespace GoGearManager
                 }
                 // Only the first matching row is read; its ninth column must equal the source
                 // folder id, or the move is refused.
+                r.Read();
                 if (r.GetInt32(8) != from)
                 {
                     return DiskResult.Failed;
@@ -419,6 +424,7 @@ namespace GoGearManager
                     r.Dispose();
                     r = null;
                 }
+                cmd.Dispose();
             }
 
         }
@@ -544,6 +550,7 @@ namespace GoGearManager
                 }
                 else
                 {
+                    r.Read();
                     artistId = r.GetInt32(0);
                 }
             }
@@ -620,6 +627,7 @@ namespace GoGearManager
                 }
                 else
                 {
+                    r.Read();
                     albumID = r.GetInt32(0);
                 }
             }
@@ -696,6 +704,7 @@ namespace GoGearManager
                 }
                 else
                 {
+                    r.Read();
                     genreId = r.GetInt32(0);
                 }
             }

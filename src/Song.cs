@@ -46,19 +46,25 @@ namespace GoGearManager
             // ReadWrite sharing lets the file open even while another program holds it open for
             // writing.
             Stream sm = file.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            m_tags = ID3TagFactory.TagsFromStream(sm);
-            if (m_tags != null && m_tags.Count > 0)
+            try
             {
-                // With several tags the last one the factory returns is used.
-                m_activeTag = m_tags[m_tags.Count - 1];
+                m_tags = ID3TagFactory.TagsFromStream(sm);
+                if (m_tags != null && m_tags.Count > 0)
+                {
+                    // With several tags the last one the factory returns is used.
+                    m_activeTag = m_tags[m_tags.Count - 1];
+                }
+                // The same stream is passed on after tag reading, so InfoFromMp3Stream starts from
+                // wherever the tag reader left the position.
+                InfoFromMp3Stream(sm);
             }
-            // The same stream is passed on after tag reading, so InfoFromMp3Stream starts from
-            // wherever the tag reader left the position.
-            InfoFromMp3Stream(sm);
-            sm.Close();
-            if (sm != null)
-                ((IDisposable)sm).Dispose();
-            sm = null;
+            finally
+            {
+                sm.Close();
+                if (sm != null)
+                    ((IDisposable)sm).Dispose();
+                sm = null;
+            }
         }
 
         // ISong Properties
@@ -214,9 +220,7 @@ namespace GoGearManager
         {
             get
             {
-                // The length is cast to int before widening back to long, so a file over 2 GB
-                // comes out wrapped, often negative.
-                long fileSize = (int)m_file.Length;
+                long fileSize = m_file.Length;
                 return fileSize;
             }
         }
