@@ -84,7 +84,7 @@ namespace GoGearManager
             foreach (FileInfo file in files)
             {
                 Song mp3File = new Song(file);
-                Module1.pi(lv, mp3File);
+                ViewLoader.AddSongToListView(lv, mp3File);
             }
         }
     }

@@ -70,7 +70,7 @@ namespace GoGearManager
             OdbcCommand cmd = null;
             tv.Nodes.Clear();
             cmd = m_connection.CreateCommand();
-            Module1.LoadTreeview(tv, cmd, 1, tv.Nodes);
+            ViewLoader.LoadTreeview(tv, cmd, 1, tv.Nodes);
             cmd.Dispose();
             cmd = null;
         }
@@ -78,7 +78,7 @@ namespace GoGearManager
         {
             KeySong song = null;
             song = new KeySong( m_connection, songId );
-            Module1.AddSongToListView(lv, song);
+            ViewLoader.AddSongToListView(lv, song);
         }
 
         #endregion

@@ -5,13 +5,13 @@ using System.Windows.Forms;
 
 namespace GoGearManager
 {
-    static class Module1
+    static class ViewLoader
     {
         /// <summary>
         /// Adds one row for a song of the computer; the song goes in the item's Tag, which the
         /// drag handlers send.
         /// </summary>
-        public static void pi(ListView lv, Song song)
+        public static void AddSongToListView(ListView lv, Song song)
         {
             AddRow(lv, song);
         }
