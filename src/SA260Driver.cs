@@ -463,10 +463,10 @@ namespace GoGearManager
         }
         /// <summary>
         /// Resolves the artist, album and genre names of a song to their ids, looked up in that
-        /// order. With createIfNotExit set, a missing name gets a new row with id Max+1. Returns
+        /// order. With createIfNotExist set, a missing name gets a new row with id Max+1. Returns
         /// false at the first step that fails; ids set before that point stay in the ref arguments.
         /// </summary>
-        private bool GetSongIds(ISong song, ref int artistId, ref int albumID, ref int genreId, bool createIfNotExit)
+        private bool GetSongIds(ISong song, ref int artistId, ref int albumID, ref int genreId, bool createIfNotExist)
         {
             OdbcDataReader r = null;
 
@@ -500,7 +500,7 @@ namespace GoGearManager
                     // Closed before the same command runs the Max query.
                     r.Close();
                     // on a rien trouver et aucune création demandé, on abandonne
-                    if (!createIfNotExit)
+                    if (!createIfNotExist)
                     {
                         return false;
                     }
@@ -587,7 +587,7 @@ namespace GoGearManager
                 if (!r.HasRows)
                 {
                     r.Close();
-                    if (!createIfNotExit)
+                    if (!createIfNotExist)
                     {
                         return false;
                     }
@@ -664,7 +664,7 @@ namespace GoGearManager
                 if (!r.HasRows)
                 {
                     r.Close();
-                    if (!createIfNotExit)
+                    if (!createIfNotExist)
                     {
                         return false;
                     }
