@@ -11,16 +11,14 @@ namespace GoGearManager
 		protected byte[] m_content;
 		public ID3v2Container(Stream stream)
 		{
-			Exception ex = null;
 			long lStart = stream.Position;
 			m_header = new byte[10];
-			int n = stream.Read(m_header, 0, 10);
+			stream.Read(m_header, 0, 10);
 			// The first three header bytes must match the tag marker. On a mismatch the stream is
 			// rewound to where it was, so the caller can read the data as audio instead.
 			if (m_header[0] != 0x49 || m_header[1] != 0x44 || m_header[2] != 0x33)
 			{
 				stream.Seek(lStart, SeekOrigin.Begin);
-				m_header = null;
 				m_header = null;
 				throw new FormatException();
 			}
@@ -31,9 +29,8 @@ namespace GoGearManager
 				m_content = new byte[Size - 10];
 				stream.Read(m_content, 0, m_content.Length);
 			}
-			catch (Exception exception1)
+			catch (Exception ex)
 			{
-				ex = exception1;
 				MessageBox.Show(ex.Message);
 				throw new FormatException();
 			}
@@ -67,7 +64,6 @@ namespace GoGearManager
 				int i;
 				List<byte> list = null;
 				byte[] retBytes = null;
-				retBytes = null;
 				if (Unsynchronised)
 				{
 					list = new List<byte>();
