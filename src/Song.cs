@@ -61,9 +61,6 @@ namespace GoGearManager
             finally
             {
                 sm.Close();
-                if (sm != null)
-                    ((IDisposable)sm).Dispose();
-                sm = null;
             }
         }
 
@@ -72,24 +69,20 @@ namespace GoGearManager
         {
             get
             {
-                short version;
                 if (m_activeTag == null)
-                    version = 0;
+                    return 0;
                 else
-                    version = m_activeTag.Version;
-                return version;
+                    return m_activeTag.Version;
             }
         }
         public virtual ValueType TrackNumber
         {
             get
             {
-                ValueType trackNumber;
                 if (m_activeTag == null)
-                    trackNumber = null;
+                    return null;
                 else
-                    trackNumber = m_activeTag.TrackNumber;
-                return trackNumber;
+                    return m_activeTag.TrackNumber;
             }
         }
 
@@ -98,14 +91,12 @@ namespace GoGearManager
         {
             get
             {
-                string artist;
                 if (m_activeTag == null)
-                    artist = "No Artist Found";
+                    return "No Artist Found";
                 else if (string.IsNullOrEmpty(m_activeTag.Artist))
-                    artist = "No Artist Found";
+                    return "No Artist Found";
                 else
-                    artist = m_activeTag.Artist;
-                return artist;
+                    return m_activeTag.Artist;
             }
         }
 
@@ -113,44 +104,38 @@ namespace GoGearManager
         {
             get
             {
-                string title;
                 // With no usable tag title the file name, extension included, stands in, so a
                 // title is never empty.
                 if (m_activeTag == null)
-                    title = m_file.Name;
+                    return m_file.Name;
                 else if (string.IsNullOrEmpty(m_activeTag.Title))
-                    title = m_file.Name;
+                    return m_file.Name;
                 else
-                    title = m_activeTag.Title;
-                return title;
+                    return m_activeTag.Title;
             }
         }
         public virtual string Album
         {
             get
             {
-                string album;
                 if (m_activeTag == null)
-                    album = "No Album Found";
+                    return "No Album Found";
                 else if (string.IsNullOrEmpty(m_activeTag.Album))
-                    album = "No Album Found";
+                    return "No Album Found";
                 else
-                    album = m_activeTag.Album;
-                return album;
+                    return m_activeTag.Album;
             }
         }
         public virtual string Genre
         {
             get
             {
-                string genre;
                 if (m_activeTag == null)
-                    genre = "No Genre Found";
+                    return "No Genre Found";
                 else if (string.IsNullOrEmpty(m_activeTag.Genre))
-                    genre = "No Genre Found";
+                    return "No Genre Found";
                 else
-                    genre = m_activeTag.Genre;
-                return genre;
+                    return m_activeTag.Genre;
             }
         }
 
@@ -158,12 +143,10 @@ namespace GoGearManager
         {
             get
             {
-                ValueType year;
                 if (m_activeTag == null)
-                    year = null;
+                    return null;
                 else
-                    year = m_activeTag.Year;
-                return year;
+                    return m_activeTag.Year;
             }
         }
 
@@ -171,12 +154,10 @@ namespace GoGearManager
         {
             get
             {
-                string comment;
                 if (m_activeTag == null)
-                    comment = null;
+                    return null;
                 else
-                    comment = m_activeTag.Comment;
-                return comment;
+                    return m_activeTag.Comment;
             }
         }
 
@@ -185,8 +166,7 @@ namespace GoGearManager
             get
             {
                 // Always 0; FileSize gives the real byte count.
-                int size = 0x0;
-                return size;
+                return 0;
             }
         }
 
@@ -194,12 +174,10 @@ namespace GoGearManager
         {
             get
             {
-                string filePath;
                 if (m_file == null)
-                    filePath = null;
+                    return null;
                 else
-                    filePath = m_file.FullName;
-                return filePath;
+                    return m_file.FullName;
             }
         }
 
@@ -207,12 +185,10 @@ namespace GoGearManager
         {
             get
             {
-                string fileName;
                 if (m_file == null)
-                    fileName = null;
+                    return null;
                 else
-                    fileName = m_file.Name;
-                return fileName;
+                    return m_file.Name;
             }
         }
 
@@ -220,8 +196,7 @@ namespace GoGearManager
         {
             get
             {
-                long fileSize = m_file.Length;
-                return fileSize;
+                return m_file.Length;
             }
         }
 
@@ -229,12 +204,10 @@ namespace GoGearManager
         {
             get
             {
-                string fileFormat;
                 if (m_file == null)
-                    fileFormat = null;
+                    return null;
                 else
-                    fileFormat = m_file.Extension.Substring(1);
-                return fileFormat;
+                    return m_file.Extension.Substring(1);
             }
         }
 
@@ -242,8 +215,7 @@ namespace GoGearManager
         {
             get
             {
-                int bitRate = m_techData.m_bitRate;
-                return bitRate;
+                return m_techData.m_bitRate;
             }
         }
 
@@ -251,16 +223,14 @@ namespace GoGearManager
         {
             get
             {
-                int samplingRate = m_techData.m_samplingRate;
-                return samplingRate;
+                return m_techData.m_samplingRate;
             }
         }
         public virtual int duration
         {
             get
             {
-                int duration = m_techData.m_duration;
-                return duration;
+                return m_techData.m_duration;
             }
         }
 
