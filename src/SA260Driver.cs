@@ -72,12 +72,10 @@ namespace GoGearManager
             cmd = m_connection.CreateCommand();
             ViewLoader.LoadTreeview(tv, cmd, 1, tv.Nodes);
             cmd.Dispose();
-            cmd = null;
         }
         public void AddSongToListView(ListView lv, int songId)
         {
-            KeySong song = null;
-            song = new KeySong( m_connection, songId );
+            KeySong song = new KeySong( m_connection, songId );
             ViewLoader.AddSongToListView(lv, song);
         }
 
@@ -119,8 +117,7 @@ namespace GoGearManager
             DiskResult diskRes = DiskResult.Ok;
             report = new ActionReport();
 
-            DirectoryInfo toFolder = null;
-            toFolder = GetFolder(to);
+            DirectoryInfo toFolder = GetFolder(to);
             if (toFolder == null)
             {
                 report.result = DiskResult.Failed;
@@ -191,15 +188,13 @@ namespace GoGearManager
             DiskResult dr = DiskResult.Ok;
             report = new ActionReport();
 
-            DirectoryInfo fromFolder = null;
-            fromFolder = GetFolder(from);
+            DirectoryInfo fromFolder = GetFolder(from);
             if (fromFolder == null)
             {
                 report.result = DiskResult.Failed;
                 return report;
             }
-            DirectoryInfo toFolder = null;
-            toFolder = GetFolder(to);
+            DirectoryInfo toFolder = GetFolder(to);
 
             if (toFolder == null)
             {
@@ -226,13 +221,11 @@ namespace GoGearManager
             }
             // The row keeps its id when it is repointed, so the Remove and the Add both carry
             // song.SongId. A caller can apply them in order to refresh its views.
-            Action act;
-            act = new Action();
+            Action act = new Action();
             act.actionType = ActionType.Remove;
             act.songId = song.SongId;
 
-            Action act2;
-            act2 = new Action();
+            Action act2 = new Action();
             act2.actionType = ActionType.Add;
             act2.songId = song.SongId;
 
@@ -252,8 +245,7 @@ namespace GoGearManager
                 {
                     return report;
                 }
-                Action act3;
-                act3 = new Action();
+                Action act3 = new Action();
                 act3.actionType = ActionType.Add;
                 act3.songId = nid;
                 report.actions.Add(act3);
@@ -272,8 +264,7 @@ namespace GoGearManager
             DiskResult dr = DiskResult.Ok;
             report = new ActionReport();
 
-            DirectoryInfo fromFolder = null;
-            fromFolder = GetFolder(from);
+            DirectoryInfo fromFolder = GetFolder(from);
             if (fromFolder == null)
             {
                 report.result = DiskResult.Failed;
@@ -296,8 +287,7 @@ namespace GoGearManager
                 report.result = DiskResult.Failed;
                 return report;
             }
-            Action act;
-            act = new Action();
+            Action act = new Action();
             act.actionType = ActionType.Remove;
             act.songId = song.SongId;
 
@@ -366,7 +356,6 @@ namespace GoGearManager
             }
 
             OdbcCommand cmd = m_connection.CreateCommand();
-            r = null;
             try
             {
                 // The numeric ids are formatted into the text, while the title and file name go in
@@ -476,7 +465,6 @@ namespace GoGearManager
                 MessageBox.Show("impossible de créer une commande");
                 return false;
             }
-            r = null;
 
 
             object res = null;
