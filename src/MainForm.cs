@@ -562,16 +562,14 @@ namespace GoGearManager
 
 		private void lvKeyList_ItemDrag(object sender, ItemDragEventArgs e)
 		{
-			ListViewItem listItem = null;
-			DragDropEffects effect = default(DragDropEffects);
-			listItem = e.Item as ListViewItem;
+			ListViewItem listItem = e.Item as ListViewItem;
 			m_bDragDropRunning = true;
 			// Store the current Tree node
 			m_currentKeyDropNode = tvKeyTree.SelectedNode;
 			m_currentDiskDropNode = tvDiskTree.SelectedNode;
 			// DoDragDrop blocks until the drop ends, so everything after it runs once the
 			// operation has finished or been cancelled.
-			effect = this.DoDragDrop(listItem.Tag, DragDropEffects.Copy | DragDropEffects.Move);
+			this.DoDragDrop(listItem.Tag, DragDropEffects.Copy | DragDropEffects.Move);
 			// Restore tree node selection
 			// Zero out the remembered node
 			tvKeyTree.SelectedNode = lvKeyList.Tag as TreeNode;
@@ -607,12 +605,12 @@ namespace GoGearManager
 			else if (e.Data.GetDataPresent(typeof(KeySong)))
 			{
 				// Copy if the CTRL key is pressed
-				if (Convert.ToBoolean(e.AllowedEffect & DragDropEffects.Copy) && Convert.ToBoolean(e.KeyState & 8))
+				if ((e.AllowedEffect & DragDropEffects.Copy) != 0 && (e.KeyState & 8) != 0)
 				{
 					e.Effect = DragDropEffects.Copy;
 				}
 				// Move
-				else if (Convert.ToBoolean(e.AllowedEffect & DragDropEffects.Move) && !Convert.ToBoolean(e.KeyState & 8))
+				else if ((e.AllowedEffect & DragDropEffects.Move) != 0 && (e.KeyState & 8) == 0)
 				{
 					e.Effect = DragDropEffects.Move;
 				}
@@ -654,12 +652,12 @@ namespace GoGearManager
 			else if (e.Data.GetDataPresent(typeof(KeySong)))
 			{
 				// Copy if the CTRL key is pressed
-				if (Convert.ToBoolean(e.AllowedEffect & DragDropEffects.Copy) && Convert.ToBoolean(e.KeyState & 8))
+				if ((e.AllowedEffect & DragDropEffects.Copy) != 0 && (e.KeyState & 8) != 0)
 				{
 					e.Effect = DragDropEffects.Copy;
 				}
 				// Move
-				else if (Convert.ToBoolean(e.AllowedEffect & DragDropEffects.Move) && !Convert.ToBoolean(e.KeyState & 8))
+				else if ((e.AllowedEffect & DragDropEffects.Move) != 0 && (e.KeyState & 8) == 0)
 				{
 					e.Effect = DragDropEffects.Move;
 				}
@@ -731,15 +729,13 @@ namespace GoGearManager
 
 		private void lvDiskList_ItemDrag(object sender, ItemDragEventArgs e)
 		{
-			ListViewItem listItem = null;
-			DragDropEffects effect = default(DragDropEffects);
-			listItem = e.Item as ListViewItem;
+			ListViewItem listItem = e.Item as ListViewItem;
 			m_bDragDropRunning = true;
 			// Store the current Tree node
 			m_currentKeyDropNode = tvKeyTree.SelectedNode;
 			m_currentDiskDropNode = tvDiskTree.SelectedNode;
 			// Only Copy is offered, so files on the computer are never moved by this drag.
-			effect = this.DoDragDrop(listItem.Tag, DragDropEffects.Copy);
+			this.DoDragDrop(listItem.Tag, DragDropEffects.Copy);
 			// Restore tree node selection
 			// Zero out the remembered node
 			tvKeyTree.SelectedNode = lvKeyList.Tag as TreeNode;
