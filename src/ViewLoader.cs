@@ -8,24 +8,12 @@ namespace GoGearManager
     static class ViewLoader
     {
         /// <summary>
-        /// Adds one row for a song of the computer; the song goes in the item's Tag, which the
-        /// drag handlers send.
+        /// Adds one row for a song of the computer or of the player; the song goes in the item's
+        /// Tag, which the drag handlers send. Columns in the order of the list headers: File,
+        /// Track, Artist, Title, Album, Time, Year, Bit rate, Sampling rate, Encoding, Genre. A
+        /// null or 0 value gives an empty cell.
         /// </summary>
-        public static void AddSongToListView(ListView lv, Song song)
-        {
-            AddRow(lv, song);
-        }
-
-        public static void AddSongToListView(ListView lv, KeySong song)
-        {
-            AddRow(lv, song);
-        }
-
-        /// <summary>
-        /// Columns in the order of the list headers: File, Track, Artist, Title, Album, Time,
-        /// Year, Bit rate, Sampling rate, Encoding, Genre. A null or 0 value gives an empty cell.
-        /// </summary>
-        private static void AddRow(ListView lv, ISong song)
+        public static void AddSongToListView(ListView lv, ISong song)
         {
             ListViewItem item = new ListViewItem(song.FileName);
             item.SubItems.Add(Cell(song.TrackNumber));
